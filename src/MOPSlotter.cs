@@ -44,6 +44,10 @@ namespace Slotter
             topOfSlot = src.topOfSlot;
             widthOfSlot = src.widthOfSlot;
             insideSlot = src.insideSlot;
+            cutOverlap = src.cutOverlap;
+            toolClearance = src.toolClearance;
+            cutIncrement = src.cutIncrement;
+            bottomOfSlot = src.bottomOfSlot;
         }
 
         //This constructor is required for CADFileTree_EntitiesAdded()
