@@ -28,7 +28,6 @@ static class Program
 
         CADFile file = CADFile.Open(args[0]);
         ui.ActiveView.CADFile = file;
-        ui.CADFileTree.ShowParts(file, null);
         if (args.Length > 2)
         {
             ui.ActiveView.SelectedEntities = file.Entities.ToArray();

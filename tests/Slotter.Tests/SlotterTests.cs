@@ -78,14 +78,21 @@ namespace Slotter.Tests
             return captions;
         }
 
-        /// <summary>Selects the entities in the active view's drawing and clicks Slotter in the Machining menu.</summary>
-        MOPSlotter Insert(params Entity[] entities)
+        /// <summary>
+        /// Shows the window (its Load puts the toolbar button on), selects the entities in the active
+        /// view's drawing and clicks Slotter in the menu, the context menu or the toolbar.
+        /// </summary>
+        MOPSlotter Insert(string where, params Entity[] entities)
         {
             SlotterPlugin.InitPlugin(ui);
+            ThisApplication.TopWindow.Show();
             ui.ActiveView.CADFile.Entities.AddRange(entities);
             ui.ActiveView.SelectedEntities = entities;
-            Find(ui.Menus.mnuMachining.DropDownItems, "Slotter").PerformClick();
-            return (MOPSlotter) ui.ActiveView.CADFile.ActivePart.MachineOps.Single();
+            ToolStripItem item = where == "menu" ? Find(ui.Menus.mnuMachining.DropDownItems, "Slotter")
+                : where == "context" ? ContextItem()
+                : Toolbar().Items.Cast<ToolStripItem>().Single(i => i.ToolTipText == "Slotter");
+            item.PerformClick();
+            return (MOPSlotter) Assert.Single(ui.ActiveView.CADFile.ActivePart.MachineOps);
         }
 
         static void Set(MOPSlotter mop, double bottom)
@@ -150,20 +157,10 @@ namespace Slotter.Tests
         [InlineData("toolbar")]
         public void SlotterInsertsAnOperationOnTheSelection(string where)
         {
-            SlotterPlugin.InitPlugin(ui);
-            ThisApplication.TopWindow.Show();
-            CADFile file = ui.ActiveView.CADFile;
-            file.Entities.AddRange(new[] { Shape(Rect, 1), Shape("0,0 5,0 5,5", 2) });
-            ui.ActiveView.SelectedEntities = file.Entities.ToArray();
-            ToolStripItem item = where == "menu" ? Find(ui.Menus.mnuMachining.DropDownItems, "Slotter")
-                : where == "context" ? ContextItem()
-                : Toolbar().Items.Cast<ToolStripItem>().Single(i => i.ToolTipText == "Slotter");
-            item.PerformClick();
-
-            MOPSlotter mop = (MOPSlotter) Assert.Single(file.ActivePart.MachineOps);
+            MOPSlotter mop = Insert(where, Shape(Rect, 1), Shape("0,0 5,0 5,5", 2));
             Assert.Equal(new[] { 1, 2 }, mop.PrimitiveIds);
             Assert.Equal(ui.CADFileTree.SelectedNode.Text, mop.Name);
-            Assert.True(file.Modified);
+            Assert.True(ui.ActiveView.CADFile.Modified);
         }
 
         [Fact]
@@ -187,7 +184,7 @@ namespace Slotter.Tests
         [InlineData(false)]
         public void ToolpathsArePassesOutwardEachAtDescendingLevels(bool inside)
         {
-            MOPSlotter mop = Insert(Shape(Rect));
+            MOPSlotter mop = Insert("menu", Shape(Rect));
             Set(mop, -10);
             mop.InsideSlot = new CBValue<bool>(inside);
             string[] gcode = GCode(mop).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
@@ -243,7 +240,7 @@ namespace Slotter.Tests
         [InlineData("0,0 20,0 20,7 26,7 26,0 46,0 46,20 26,20 26,13 20,13 20,20 0,20", -10, 12)] // the neck closes at the clearance offset only
         public void ShapeThatCannotBeCutWholeWarnsOnce(string shape, double bottom, int toolpaths)
         {
-            MOPSlotter mop = Insert(Shape(shape));
+            MOPSlotter mop = Insert("menu", Shape(shape));
             Set(mop, bottom);
             Assert.Single(Boxes(mop.GenerateToolpaths));
             Assert.Equal(toolpaths, mop.Toolpaths2.Toolpaths.Count);
@@ -257,7 +254,7 @@ namespace Slotter.Tests
         {
             Entity entity = (Entity) Activator.CreateInstance(type);
             entity.ID = 1;
-            MOPSlotter mop = Insert(entity);
+            MOPSlotter mop = Insert("menu", entity);
             Set(mop, -10);
             Assert.Equal(boxes, Boxes(mop.GenerateToolpaths).Count);
             Assert.Equal(status, mop.MachineOpStatus);
@@ -267,7 +264,7 @@ namespace Slotter.Tests
         [Fact]
         public void SavedOperationComesBackWithItsExplicitSettingsOnly()
         {
-            MOPSlotter mop = Insert(Shape(Rect));
+            MOPSlotter mop = Insert("menu", Shape(Rect));
             Set(mop, -10);
             string path = Path.GetTempFileName();
             ui.ActiveView.CADFile.Save(path);
@@ -288,7 +285,7 @@ namespace Slotter.Tests
         [Fact]
         public void CloneCutsLikeItsOriginal()
         {
-            MOPSlotter mop = Insert(Shape(Rect));
+            MOPSlotter mop = Insert("menu", Shape(Rect));
             Set(mop, -10);
             mop.TopOfSlot = new CBValue<double>(-1);
             mop.CutOverlap = new CBValue<double>(0.25);
