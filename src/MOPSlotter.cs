@@ -702,7 +702,7 @@ namespace Slotter
 
                             // If this pass yields fewer pieces than the clearance offset, the
                             // piece is skipped and a warning is shown once per shape.
-                            if (i < offsets.Count())
+                            if (offsets != null && i < offsets.Count())
                             {
                                 Polyline offsetpoly2 = offsets[i];
                                 if (offsetpoly2.Closed)

@@ -138,12 +138,12 @@ namespace Slotter
                         {
 
                             CAMToolStrip toolStrip = control2 as CAMToolStrip;
-                            foreach (ToolStripButton button in toolStrip.Items)
+                            foreach (ToolStripItem button in toolStrip.Items)
                             {
                                 // A button whose tooltip equals Params.ToolTipText means Slotter
                                 // is already on this strip. Returning here prevents a second
                                 // button.
-                                if (button.ToolTipText.Equals(Params.ToolTipText))
+                                if (Params.ToolTipText.Equals(button.ToolTipText))
                                 {
                                     return;
                                 }

@@ -152,7 +152,7 @@ namespace CamBam.CAD
         /// <summary>
         /// A positive distance moves a closed polyline outward and a negative one inward; an open
         /// one goes to the right of its direction for a positive distance. The result has as many
-        /// pieces as the offset shape, none when it vanishes.
+        /// pieces as the offset shape, and is null when the shape vanishes.
         /// </summary>
         public Polyline[] CreateOffsetPolyline(double distance, double tolerance)
         {
@@ -165,7 +165,7 @@ namespace CamBam.CAD
             {
                 PathD path = new PathD(Points.Select(p => new PointD(p.Point.X, p.Point.Y)));
                 PathsD pieces = Clipper.InflatePaths(new PathsD { path }, distance, JoinType.Round, EndType.Polygon, 2, 6, tolerance);
-                return pieces.Select(piece => new Polyline(piece.Select(p => new Point3F(p.x, p.y, z)), true)).ToArray();
+                return pieces.Count == 0 ? null : pieces.Select(piece => new Polyline(piece.Select(p => new Point3F(p.x, p.y, z)), true)).ToArray();
             }
             // Each vertex moves along the mitre of the right-hand normals of its two segments.
             Point3F[] pts = Points.Select(p => p.Point).ToArray();

@@ -125,6 +125,7 @@ namespace Slotter.Tests
         public void StartPutsSlotterIntoTheMenusAndOnceOntoTheToolbar()
         {
             Assert.Empty(Boxes(() => SlotterPlugin.InitPlugin(ui)));
+            Toolbar().Items.Add(new ToolStripSeparator());
             ThisApplication.TopWindow.Show();
             typeof(Form).GetMethod("OnLoad", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ThisApplication.TopWindow, new object[] { EventArgs.Empty });
 
@@ -238,10 +239,12 @@ namespace Slotter.Tests
         [InlineData(Rect, -2, 0)] // tool width 3 is more than top 0 - bottom -2
         [InlineData("0,0 4,0 4,4 0,4", -10, 0)] // no room inside for the clearance offset
         [InlineData("0,0 20,0 20,7 26,7 26,0 46,0 46,20 26,20 26,13 20,13 20,20 0,20", -10, 12)] // the neck closes at the clearance offset only
-        public void ShapeThatCannotBeCutWholeWarnsOnce(string shape, double bottom, int toolpaths)
+        [InlineData("0,0 3,0 3,3 0,3", -10, 8, false)] // the last pass, 2 mm into the square, leaves nothing
+        public void ShapeThatCannotBeCutWholeWarnsOnce(string shape, double bottom, int toolpaths, bool inside = true)
         {
             MOPSlotter mop = Insert("menu", Shape(shape));
             Set(mop, bottom);
+            mop.InsideSlot = new CBValue<bool>(inside);
             Assert.Single(Boxes(mop.GenerateToolpaths));
             Assert.Equal(toolpaths, mop.Toolpaths2.Toolpaths.Count);
             Assert.Equal(MachineOpStatus.Valid, mop.MachineOpStatus);
