@@ -623,7 +623,7 @@ namespace Slotter
             Polyline[] offsets;
             // Check minimum slot depth condition.
 
-            bool warning17 = false;
+            bool topologyWarningShown = false;
 
             // Top 0, tool width 3 and bottom -2 give -3 < -2, so the shape is skipped with a
             // message.
@@ -673,20 +673,20 @@ namespace Slotter
                             polyend = polystart;
                         }
 
-                        bool bosReached = false;
+                        bool wosReached = false;
 
                         // Calculate for each pass along the Z axis.
 
                         off_pass = cutincrement;
                         off_offset = tos - toolwidth;
                         sectionIndex = 0;
-                        while (off_pass <= wos + cutincrement && !bosReached)
+                        while (off_pass <= wos + cutincrement && !wosReached)
                         {
 
                             if (off_pass >= wos)
                             {
                                 off_pass = wos;
-                                bosReached = true;
+                                wosReached = true;
                             }
 
 
@@ -712,18 +712,18 @@ namespace Slotter
                                     offsetpoly2.Add(offsetpoly2.FirstPoint);
                                 }
                                 int ppsegmentCount = offsetpoly2.NumSegments;
-                                PolylineItem ppfirstSegment = new PolylineItem(offsetpoly.FirstPoint);
+                                PolylineItem leadInSegment = new PolylineItem(offsetpoly.FirstPoint);
                                 // Appending the lead-out and then prepending the lead-in joins the
                                 // pass to the clearance path at both ends.
                                 offsetpoly2.Add(polyend);
-                                offsetpoly2.InsertSegmentBefore(0, ppfirstSegment);
+                                offsetpoly2.InsertSegmentBefore(0, leadInSegment);
 
-                                bool bof_reached = false;
+                                bool bosReached = false;
                                 sectionIndex = 0;
 
                                 // Runs until the level clamped to BottomOfSlot has been added.
                                 // sectionIndex counts levels within this pass.
-                                while (off_offset >= bos - toolwidth && !bof_reached)
+                                while (off_offset >= bos - toolwidth && !bosReached)
                                 {
 
                                     // What a bummer.Need to catch out the case where the off_offset is either
@@ -735,7 +735,7 @@ namespace Slotter
                                     if (off_offset <= bos)
                                     {
                                         off_offset = bos;
-                                        bof_reached = true;
+                                        bosReached = true;
                                     }
 
 
@@ -765,11 +765,11 @@ namespace Slotter
                             }
                             else
                             {
-                                if (!warning17)
+                                if (!topologyWarningShown)
                                 {
                                     MessageBox.Show(CamBam.Util.TextTranslation.Translate("WARNING - The cutter path topology is changing,\nThe tool path will most probably not be correct.\nThis could be due to a narrow neck on an inside slot."));
                                 }
-                                warning17 = true;
+                                topologyWarningShown = true;
                             }
 
                             // passIndex keeps rising across pieces of the same shape and starts at
