@@ -601,7 +601,6 @@ namespace Slotter
             // Maximum depth of slot is:  tos - toolwidth
 
 
-            double tmpToS = tos - toolwidth;
 
             double off_offset = 0;
             double off_pass = 0;
@@ -655,9 +654,6 @@ namespace Slotter
                     // change this loop. i picks the matching piece in each pass offset.
                     foreach (Polyline offsetpoly in offsets)
                     {
-                        // If the polyline WAS closed, we need to add the starting point
-                        // to the end to "close" it. If it was NOT closed, we don't want
-                        // to add a segment.
 
 
                         Point3F polystart = offsetpoly.FirstPoint;
@@ -711,7 +707,6 @@ namespace Slotter
                                     // round.
                                     offsetpoly2.Add(offsetpoly2.FirstPoint);
                                 }
-                                int ppsegmentCount = offsetpoly2.NumSegments;
                                 PolylineItem leadInSegment = new PolylineItem(offsetpoly.FirstPoint);
                                 // Appending the lead-out and then prepending the lead-in joins the
                                 // pass to the clearance path at both ends.

@@ -100,11 +100,6 @@ namespace CamBam.CAD
             get { return Points[Points.Count - 1].Point; }
         }
 
-        public int NumSegments
-        {
-            get { return Closed ? Points.Count : Points.Count - 1; }
-        }
-
         /// <summary>The turning sense of the points, from their signed area.</summary>
         public RotationDirection Direction
         {
